@@ -20,6 +20,11 @@ namespace Garlerel
     /// </summary>
     public partial class MainWindow : Window
     {
+        public MainWindow()
+        {
+            InitializeComponent();
+        }
+
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             UserCollection users = new UserCollection();

@@ -37,6 +37,12 @@ namespace Garlerel.Windows.UserSetupPages
             usernameTextbox.Focus();
         }
 
+        private void passwordBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            // A PasswordBox can't be bound, so the password reaches the user here.
+            App.CurrentUser.BoundPassword = passwordBox.Password;
+        }
+
         private void goBackButton_Click(object sender, RoutedEventArgs e)
         {
             NavigationService.Navigate(
