@@ -60,11 +60,11 @@ namespace Garlerel.API
                     return LoginUserResult.Success;
                 }
             }
-            catch (WebException)
+            catch (WebException e)
             {
-                // Any WebException, including a refused login, is reported as NoMatch, so a
-                // network outage can show up as a wrong username or password.
-                return LoginUserResult.NoMatch;
+                // An error reply from the service, such as a refused login, is NoMatch; no reply
+                // at all is a connection failure.
+                return e.Status == WebExceptionStatus.ProtocolError ? LoginUserResult.NoMatch : LoginUserResult.ConnectionFailed;
             }
             catch (Exception e)
             {
@@ -337,9 +337,7 @@ namespace Garlerel.API
                         imgNode.SetAttributeValue("id", xDoc.Root.Element("image").Element("id").Value);
                         imgNode.SetAttributeValue("path", imagePath);
 
-                        // Only the first User element in the settings file is searched, whichever
-                        // user is signed in.
-                        var xElementAlbum = doc.Element("User").Element("Albums").Elements("Album").Where(el => (string)el.Attribute("id") == albumID).FirstOrDefault();
+                        var xElementAlbum = CurrentUserElement(doc).Element("Albums").Elements("Album").Where(el => (string)el.Attribute("id") == albumID).FirstOrDefault();
                         // If the album is not in the settings file this throws after the upload
                         // succeeded, and the result is ConnectionFailed.
                         xElementAlbum.AddFirst(imgNode);
@@ -367,7 +365,7 @@ namespace Garlerel.API
             var doc = XElement.Load(App.AppDataPath + "Settings.xml"); // this file is there guar.
             // Runs outside the try block, so a missing settings file or an unknown path throws to
             // the caller instead of returning a result.
-            var xElementAlbum = doc.Element("User").Element("Albums").Elements("Album").Where(el => (string)el.Attribute("path") == albumPath).FirstOrDefault();
+            var xElementAlbum = CurrentUserElement(doc).Element("Albums").Elements("Album").Where(el => (string)el.Attribute("path") == albumPath).FirstOrDefault();
 
 
             var rootURL = Application.Current.FindResource("rootURL").ToString();
@@ -381,7 +379,7 @@ namespace Garlerel.API
                 {
                     // Since we are renaming an album, however all children are now invalid, we need to 
                     // update the paths all anecstors of the selected album.
-                    var childrenXElements = doc.Element("User").Element("Albums").Elements("Album").Where(el => el.Attribute("path").Value.StartsWith(albumPath)).ToList();
+                    var childrenXElements = CurrentUserElement(doc).Element("Albums").Elements("Album").Where(el => IsAtOrBelow(el.Attribute("path").Value, albumPath)).ToList();
 
                     // We pass in the new album name but the path will be renamed when we do a replace.
                     var filePathBase = new DirectoryInfo(albumPath).Parent.FullName + "\\" + newName;
@@ -462,7 +460,7 @@ namespace Garlerel.API
             var doc = XElement.Load(App.AppDataPath + "Settings.xml");
             // The lookup and URL are built before the try block, so an unknown album path throws
             // to the caller.
-            var xElementAlbum = doc.Element("User").Element("Albums").Elements("Album").Where(el => (string)el.Attribute("path") == albumPath).FirstOrDefault();
+            var xElementAlbum = CurrentUserElement(doc).Element("Albums").Elements("Album").Where(el => (string)el.Attribute("path") == albumPath).FirstOrDefault();
 
             var rootURL = Application.Current.FindResource("rootURL").ToString();
             var deleteAlbum = Application.Current.FindResource("deleteAlbum").ToString();
@@ -475,7 +473,7 @@ namespace Garlerel.API
                 if (response.Root.Name == "success")
                 {
                     // Remove the album along with every album stored beneath its path.
-                    var childrenXElements = doc.Element("User").Element("Albums").Elements("Album").Where(el => el.Attribute("path").Value.StartsWith(albumPath)).ToList();
+                    var childrenXElements = CurrentUserElement(doc).Element("Albums").Elements("Album").Where(el => IsAtOrBelow(el.Attribute("path").Value, albumPath)).ToList();
 
                     foreach (var xAlbum in childrenXElements)
                     {
@@ -524,6 +522,22 @@ namespace Garlerel.API
             {
                 return DeleteImageResult.ConnectionFailed;
             }
+        }
+
+        /// <summary>
+        /// The signed-in user's entry in the settings file.
+        /// </summary>
+        private static XElement CurrentUserElement(XElement settings)
+        {
+            return settings.Elements("User").Where(user => (string)user.Element("Username") == App.CurrentUser.Username).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Whether path is the album's own path or lies beneath it; "...\Trip2" is not beneath "...\Trip".
+        /// </summary>
+        private static bool IsAtOrBelow(string path, string albumPath)
+        {
+            return path == albumPath || path.StartsWith(albumPath + "\\");
         }
 
         /// <summary>

@@ -34,6 +34,12 @@ namespace Garlerel.Windows {
             this.Close();
         }
 
+        private void button1_Click(object sender, RoutedEventArgs e) {
+            try {
+                System.Diagnostics.Process.Start(this.FindResource("siteLogin").ToString());
+            } catch (Exception) { }
+        }
+
         private void systemStart_Click(object sender, RoutedEventArgs e) {
             try {
                 if (systemStart.IsChecked.Value) {
