@@ -2,7 +2,8 @@
  * The application: the signed-in user that the windows bind and the service calls read, where the
  * settings are kept, and the sync folder's lock and scan. It runs once for each user: on start it
  * writes the default settings on a first run, signs in with the stored user or through the setup
- * wizard, registers this machine, saves the user and puts its icon in the tray until Exit.
+ * wizard, registers this machine, saves the user and puts its icon in the tray until Exit. From
+ * then on each change in the sync folder is queued in UploadQueue.xml and sent to the service.
  */
 using System;
 using System.Collections.Generic;
@@ -10,6 +11,7 @@ using System.IO;
 using System.Linq;
 using System.Security.AccessControl;
 using System.Security.Principal;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Linq;
@@ -30,6 +32,12 @@ namespace Garlerel
     {
         public static readonly string AppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Garlerel\\";
         public static readonly string SettingsPath = AppDataPath + "Settings.xml";
+        private static readonly string QueuePath = AppDataPath + "UploadQueue.xml";
+
+        // Guards UploadQueue.xml; QueueChanged wakes the thread that sends the queue.
+        private static readonly object QueueLock = new object();
+        private static readonly AutoResetEvent QueueChanged = new AutoResetEvent(true);
+        private static FileSystemWatcher _watcher;
 
         public static User.User CurrentUser { get; set; }
 
@@ -67,7 +75,7 @@ namespace Garlerel
                     Shutdown();
                     return;
                 }
-                storedUser = XElement.Load(SettingsPath).Elements("User").FirstOrDefault(user => (string)user.Element("Username") == CurrentUser.Username);
+                storedUser = Calls.CurrentUserElement(XElement.Load(SettingsPath));
             }
 
             if (storedUser != null)
@@ -109,6 +117,9 @@ namespace Garlerel
             menu.Items.Add(TrayMenuItem("Exit", Shutdown));
             _trayIcon = new TaskbarIcon { Icon = System.Drawing.SystemIcons.Application, ToolTipText = "Garlerel", ContextMenu = menu };
             _trayIcon.ForceCreate(false);
+
+            WatchFolder();
+            new Thread(SendQueue) { IsBackground = true }.Start();
         }
 
         /// <summary>
@@ -169,8 +180,125 @@ namespace Garlerel
         {
             foreach (string path in Directory.GetFileSystemEntries(folder, "*", SearchOption.AllDirectories).OrderBy(entry => entry, StringComparer.Ordinal))
             {
-                new UploadQueueItem(path, RelativePath(path), ActionToPerform.Add, Directory.Exists(path)).Save();
+                QueueChange(path, ActionToPerform.Add);
             }
+        }
+
+        /// <summary>
+        /// Watches CurrentUser.Folder, subfolders included, and queues each file or folder that is
+        /// created, renamed or deleted there.
+        /// </summary>
+        public static void WatchFolder()
+        {
+            if (_watcher != null)
+                _watcher.Dispose();
+
+            _watcher = new FileSystemWatcher(CurrentUser.Folder) { IncludeSubdirectories = true };
+            _watcher.Created += (sender, e) => QueueChange(e.FullPath, ActionToPerform.Add);
+            _watcher.Deleted += (sender, e) => QueueChange(e.FullPath, ActionToPerform.Delete);
+            _watcher.Renamed += (sender, e) => QueueChange(e.FullPath, ActionToPerform.Rename, RelativePath(e.OldFullPath));
+            _watcher.EnableRaisingEvents = true;
+        }
+
+        private static void QueueChange(string path, ActionToPerform action, string relativeOldPath = null)
+        {
+            // A deleted path can't be asked what it was: one without an extension is a folder, as
+            // the drop windows take it.
+            bool isAlbum = action == ActionToPerform.Delete ? !Path.HasExtension(path) : Directory.Exists(path);
+            lock (QueueLock)
+                new UploadQueueItem(path, RelativePath(path), action, isAlbum, relativeOldPath).Save();
+            QueueChanged.Set();
+        }
+
+        /// <summary>
+        /// Sends the queue one item at a time, in order, whenever it changes. A sent item leaves
+        /// the queue; one whose call could not connect stays for the next pass; one whose path the
+        /// settings don't hold makes its call throw, and is dropped.
+        /// </summary>
+        private static void SendQueue()
+        {
+            while (QueueChanged.WaitOne())
+            {
+                int index = 0;
+                while (true)
+                {
+                    UploadQueueItem item;
+                    lock (QueueLock)
+                    {
+                        XElement queued = File.Exists(QueuePath) ? XElement.Load(QueuePath).Elements("UploadQueueItem").ElementAtOrDefault(index) : null;
+                        if (queued == null)
+                            break;
+                        item = new UploadQueueItem((string)queued.Element("FullPath"), (string)queued.Element("RelativePath"),
+                            (string)queued.Element("ActionToPerform"), (string)queued.Element("IsAlbum"), (string)queued.Element("RelativeOldPath"));
+                    }
+
+                    Enum result;
+                    try
+                    {
+                        result = Send(item);
+                    }
+                    catch (Exception)
+                    {
+                        result = null;
+                    }
+
+                    if (result != null && result.ToString() == "ConnectionFailed")
+                    {
+                        index++;
+                        continue;
+                    }
+
+                    lock (QueueLock)
+                    {
+                        XElement queue = XElement.Load(QueuePath);
+                        queue.Elements("UploadQueueItem").ElementAt(index).Remove();
+                        queue.Save(QueuePath);
+                    }
+
+                    if (result != null && CurrentUser.ShowNotifications)
+                        Current.Dispatcher.BeginInvoke(new Action(() =>
+                            _trayIcon.ShowNotification("Garlerel", item.ActionToPerform + " " + item.RelativePath + ": " + result)));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Mirrors one queued change to the service with the call for its kind.
+        /// </summary>
+        private static Enum Send(UploadQueueItem item)
+        {
+            string folder = Path.GetDirectoryName(item.FullPath);
+            string oldPath = Path.Combine(CurrentUser.Folder, item.RelativeOldPath ?? string.Empty);
+
+            switch (item.ActionToPerform)
+            {
+                case ActionToPerform.Add:
+                    if (item.IsAlbum)
+                        return Calls.AddAlbum(item.Name, item.FullPath, AlbumId(folder));
+                    return Calls.AddImage(AlbumId(folder), item.FullPath);
+                case ActionToPerform.Rename:
+                    if (item.IsAlbum)
+                        return Calls.RenameAlbum(item.Name, oldPath);
+                    return Calls.RenameImage(item.Name, oldPath);
+                default:
+                    if (item.IsAlbum)
+                        return Calls.DeleteAlbum(item.FullPath);
+                    return Calls.DeleteImage(item.FullPath);
+            }
+        }
+
+        /// <summary>
+        /// The service's id for folder's album: RootAlbum for CurrentUser.Folder itself, else the
+        /// id that AddAlbum stored in the settings file, or null for a folder not yet added.
+        /// </summary>
+        private static string AlbumId(string folder)
+        {
+            if (folder == CurrentUser.Folder)
+                return CurrentUser.RootAlbum;
+
+            return Calls.CurrentUserElement(XElement.Load(SettingsPath)).Element("Albums").Elements("Album")
+                .Where(album => (string)album.Attribute("path") == folder)
+                .Select(album => (string)album.Attribute("id")).FirstOrDefault();
         }
 
         /// <summary>

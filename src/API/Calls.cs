@@ -527,7 +527,7 @@ namespace Garlerel.API
         /// <summary>
         /// The signed-in user's entry in the settings file.
         /// </summary>
-        private static XElement CurrentUserElement(XElement settings)
+        internal static XElement CurrentUserElement(XElement settings)
         {
             return settings.Elements("User").Where(user => (string)user.Element("Username") == App.CurrentUser.Username).FirstOrDefault();
         }

@@ -63,6 +63,7 @@ namespace Garlerel.Windows {
 
             if (dialog.ShowDialog() == CommonFileDialogResult.Ok) {
                 App.CurrentUser.Folder = dialog.FileName;
+                App.WatchFolder();
                 Garlerel.User.User.Save(App.AppDataPath);
 
                 MessageBoxResult result = System.Windows.MessageBox.Show(
