@@ -289,7 +289,8 @@ namespace Garlerel
 
         /// <summary>
         /// The service's id for folder's album: RootAlbum for CurrentUser.Folder itself, else the
-        /// id that AddAlbum stored in the settings file, or null for a folder not yet added.
+        /// id that AddAlbum stored in the settings file. It is null for a folder not added yet: the
+        /// service refuses that call, and the item stays for the next pass.
         /// </summary>
         private static string AlbumId(string folder)
         {
