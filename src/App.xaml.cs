@@ -38,10 +38,9 @@ namespace Garlerel
         private static readonly object QueueLock = new object();
         private static readonly AutoResetEvent QueueChanged = new AutoResetEvent(true);
         private static FileSystemWatcher _watcher;
+        private static TaskbarIcon _trayIcon;
 
         public static User.User CurrentUser { get; set; }
-
-        private static TaskbarIcon _trayIcon;
 
         protected override void OnStartup(StartupEventArgs e)
         {
