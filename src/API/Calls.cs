@@ -46,7 +46,7 @@ namespace Garlerel.API
                         // Machine and Folder are looked up by the username the server just
                         // returned, so a settings entry saved under a different spelling of the
                         // name is not found.
-                        var xElementUser = settingsXMLFile.Elements("User").Where(user => (string)user.Element("Username") == App.CurrentUser.Username).FirstOrDefault();
+                        var xElementUser = CurrentUserElement(settingsXMLFile);
                         // With no matching settings entry, sign-in still succeeds and Machine and
                         // Folder keep their previous values.
                         if (xElementUser != null)
@@ -289,7 +289,7 @@ namespace Garlerel.API
                     albumNode.SetAttributeValue("id", response.Root.Value);
                     albumNode.SetAttributeValue("path", albumPath);
 
-                    var xElementUser = doc.Elements("User").Where(el => (string)el.Element("Username") == App.CurrentUser.Username).FirstOrDefault();
+                    var xElementUser = CurrentUserElement(doc);
                     // Albums are inserted at the front, so the newest entry comes first; a user
                     // with no settings entry or no Albums element throws, and that is reported as
                     // ConnectionFailed even after the server accepted the album.
