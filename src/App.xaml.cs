@@ -193,7 +193,13 @@ namespace Garlerel
                 _watcher.Dispose();
 
             _watcher = new FileSystemWatcher(CurrentUser.Folder) { IncludeSubdirectories = true };
-            _watcher.Created += (sender, e) => QueueChange(e.FullPath, ActionToPerform.Add);
+            _watcher.Created += (sender, e) =>
+            {
+                // A folder moved in raises no event for what it holds: that is queued after it.
+                QueueChange(e.FullPath, ActionToPerform.Add);
+                if (Directory.Exists(e.FullPath))
+                    ScanDirectory(e.FullPath);
+            };
             _watcher.Deleted += (sender, e) => QueueChange(e.FullPath, ActionToPerform.Delete);
             _watcher.Renamed += (sender, e) => QueueChange(e.FullPath, ActionToPerform.Rename, RelativePath(e.OldFullPath));
             _watcher.EnableRaisingEvents = true;
@@ -212,7 +218,8 @@ namespace Garlerel
         /// <summary>
         /// Sends the queue one item at a time, in order, whenever it changes. A sent item leaves
         /// the queue; one whose call could not connect stays for the next pass; one whose path the
-        /// settings don't hold makes its call throw, and is dropped.
+        /// settings don't hold makes its call throw, and is dropped; an Add whose path they hold
+        /// was sent before, and is dropped with no call.
         /// </summary>
         private static void SendQueue()
         {
@@ -272,6 +279,8 @@ namespace Garlerel
             switch (item.ActionToPerform)
             {
                 case ActionToPerform.Add:
+                    if (Calls.CurrentUserElement(XElement.Load(SettingsPath)).Descendants().Any(entry => (string)entry.Attribute("path") == item.FullPath))
+                        return null;
                     if (item.IsAlbum)
                         return Calls.AddAlbum(item.Name, item.FullPath, AlbumId(folder));
                     return Calls.AddImage(AlbumId(folder), item.FullPath);
