@@ -33,11 +33,10 @@ namespace Garlerel.Tests
         [Fact]
         public void SignUpRefusesATakenUsernameOrEmail()
         {
-            User.User user = NewUser("u" + Guid.NewGuid().ToString("N").Substring(0, 12), Password);
+            User.User user = SignUp("PC");
 
-            Assert.Equal(AddUserResult.Success, Calls.AddUser(user.Username, user.Username + "@example.com", Password));
-            Assert.Equal(AddUserResult.UserExists, Calls.AddUser(user.Username, "other" + user.Username + "@example.com", Password));
-            Assert.Equal(AddUserResult.EmailUsed, Calls.AddUser(user.Username + "x", user.Username + "@example.com", Password));
+            Assert.Equal(AddUserResult.UserExists, Calls.AddUser(user.Username, "other" + user.Email, Password));
+            Assert.Equal(AddUserResult.EmailUsed, Calls.AddUser(user.Username + "x", user.Email, Password));
         }
 
         [Fact]
