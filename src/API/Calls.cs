@@ -25,7 +25,7 @@ namespace Garlerel.API
             // the application resources or FindResource throws before any request is made.
             var rootURL = Application.Current.FindResource("rootURL").ToString();
             var getUserCall = Application.Current.FindResource("getUser").ToString();
-            var fullURL = HttpUtility.HtmlEncode(rootURL + string.Format(getUserCall));
+            var fullURL = rootURL + string.Format(getUserCall);
 
             try
             {
@@ -83,7 +83,7 @@ namespace Garlerel.API
         {
             var rootURL = Application.Current.FindResource("rootURL").ToString();
             var getUserCall = Application.Current.FindResource("getDataStats").ToString();
-            var fullURL = HttpUtility.HtmlEncode(rootURL + string.Format(getUserCall));
+            var fullURL = rootURL + string.Format(getUserCall);
 
             try
             {
@@ -94,7 +94,7 @@ namespace Garlerel.API
                     client.Credentials = new NetworkCredential(App.CurrentUser.Username, App.CurrentUser.Password);
 
                     client.DownloadDataCompleted += client_DownloadDataCompleted;
-                    client.DownloadDataAsync(new Uri(HttpUtility.HtmlEncode(fullURL)));
+                    client.DownloadDataAsync(new Uri(fullURL));
                 }
             }
             catch (WebException) { }
@@ -136,7 +136,7 @@ namespace Garlerel.API
             var addUser = Application.Current.FindResource("addUser").ToString();
             // Each argument is percent-encoded on its own so that characters such as & or / in a
             // password cannot split the query string.
-            var fullURL = HttpUtility.HtmlEncode(rootURL + string.Format(addUser, EscapeArgument(username), EscapeArgument(email), EscapeArgument(password)));
+            var fullURL = rootURL + string.Format(addUser, EscapeArgument(username), EscapeArgument(email), EscapeArgument(password));
 
             try
             {
@@ -170,7 +170,7 @@ namespace Garlerel.API
         {
             var rootURL = Application.Current.FindResource("rootURL").ToString();
             var changePassword = Application.Current.FindResource("changePassword").ToString();
-            var fullURL = HttpUtility.HtmlEncode(rootURL + string.Format(changePassword, EscapeArgument(username), EscapeArgument(oldPassword), EscapeArgument(newPassword)));
+            var fullURL = rootURL + string.Format(changePassword, EscapeArgument(username), EscapeArgument(oldPassword), EscapeArgument(newPassword));
 
             try
             {
@@ -203,7 +203,7 @@ namespace Garlerel.API
         {
             var rootURL = Application.Current.FindResource("rootURL").ToString();
             var addMachine = Application.Current.FindResource("addMachine").ToString();
-            var fullURL = HttpUtility.HtmlEncode(rootURL + string.Format(addMachine, EscapeArgument(machineName)));
+            var fullURL = rootURL + string.Format(addMachine, EscapeArgument(machineName));
 
             try
             {
@@ -219,7 +219,7 @@ namespace Garlerel.API
 
                     var addRootAlbum = Application.Current.FindResource("addRootAlbum").ToString();
                     // Registering a machine also creates a root album named after the machine.
-                    fullURL = HttpUtility.HtmlEncode(rootURL + string.Format(addRootAlbum, EscapeArgument(App.CurrentUser.MachineID), EscapeArgument(machineName)));
+                    fullURL = rootURL + string.Format(addRootAlbum, EscapeArgument(App.CurrentUser.MachineID), EscapeArgument(machineName));
 
                     var rootAlbResults = ExecuteCall(fullURL, true);
                     var rootAlbEl = rootAlbResults.Root;
@@ -252,7 +252,7 @@ namespace Garlerel.API
         {
             var rootURL = Application.Current.FindResource("rootURL").ToString();
             var renameMachine = Application.Current.FindResource("renameMachine").ToString();
-            var fullURL = HttpUtility.HtmlEncode(rootURL + string.Format(renameMachine, EscapeArgument(userId), EscapeArgument(newMachineName)));
+            var fullURL = rootURL + string.Format(renameMachine, EscapeArgument(userId), EscapeArgument(newMachineName));
 
             try
             {
@@ -274,7 +274,7 @@ namespace Garlerel.API
             var addAlbum = Application.Current.FindResource("addAlbum").ToString();
             // The album is created under the current MachineID, which AddMachine or sign-in must
             // already have set.
-            var fullURL = HttpUtility.HtmlEncode(rootURL + string.Format(addAlbum, EscapeArgument(App.CurrentUser.MachineID), EscapeArgument(parent_id), EscapeArgument(albumName)));
+            var fullURL = rootURL + string.Format(addAlbum, EscapeArgument(App.CurrentUser.MachineID), EscapeArgument(parent_id), EscapeArgument(albumName));
 
             try
             {
@@ -317,7 +317,7 @@ namespace Garlerel.API
             var addImage = Application.Current.FindResource("addImage").ToString();
             // The album id is inserted into the URL without percent-encoding, unlike the other
             // calls.
-            var fullURL = HttpUtility.HtmlEncode(rootURL + string.Format(addImage, albumID));
+            var fullURL = rootURL + string.Format(addImage, albumID);
 
             try
             {
@@ -370,7 +370,7 @@ namespace Garlerel.API
 
             var rootURL = Application.Current.FindResource("rootURL").ToString();
             var renameAlbum = Application.Current.FindResource("renameAlbum").ToString();
-            var fullURL = HttpUtility.HtmlEncode(rootURL + string.Format(renameAlbum, EscapeArgument(xElementAlbum.Attribute("id").Value), EscapeArgument(newName)));
+            var fullURL = rootURL + string.Format(renameAlbum, EscapeArgument(xElementAlbum.Attribute("id").Value), EscapeArgument(newName));
 
             try
             {
@@ -430,7 +430,7 @@ namespace Garlerel.API
 
             var rootURL = Application.Current.FindResource("rootURL").ToString();
             var renameImage = Application.Current.FindResource("renameImage").ToString();
-            var fullURL = HttpUtility.HtmlEncode(rootURL + string.Format(renameImage, EscapeArgument(xElementImage.Attribute("id").Value), EscapeArgument(newName)));
+            var fullURL = rootURL + string.Format(renameImage, EscapeArgument(xElementImage.Attribute("id").Value), EscapeArgument(newName));
 
             try
             {
@@ -465,7 +465,7 @@ namespace Garlerel.API
             var rootURL = Application.Current.FindResource("rootURL").ToString();
             var deleteAlbum = Application.Current.FindResource("deleteAlbum").ToString();
             // The id is passed without EscapeArgument.
-            var fullURL = HttpUtility.HtmlEncode(rootURL + string.Format(deleteAlbum, xElementAlbum.Attribute("id").Value));
+            var fullURL = rootURL + string.Format(deleteAlbum, xElementAlbum.Attribute("id").Value);
 
             try
             {
@@ -504,7 +504,7 @@ namespace Garlerel.API
 
             var rootURL = Application.Current.FindResource("rootURL").ToString();
             var deleteImage = Application.Current.FindResource("deleteImage").ToString();
-            var fullURL = HttpUtility.HtmlEncode(rootURL + string.Format(deleteImage, xElementImage.Attribute("id").Value));
+            var fullURL = rootURL + string.Format(deleteImage, xElementImage.Attribute("id").Value);
 
             try
             {
@@ -565,9 +565,7 @@ namespace Garlerel.API
                     client.Credentials = new NetworkCredential(App.CurrentUser.Username, App.CurrentUser.Password);
                 }
 
-                // fullURL has already been HTML-encoded by every caller, so it is encoded a second
-                // time here.
-                var dataArray = client.DownloadData(new Uri(HttpUtility.HtmlEncode(fullURL)));
+                var dataArray = client.DownloadData(new Uri(fullURL));
                 // Decoded with the system ANSI code page, not the encoding stated in the reply.
                 var data = Encoding.Default.GetString(dataArray);
 
