@@ -363,9 +363,11 @@ namespace Garlerel.API
             // committed to file when we created it. Which means we need to find it, and 
             // use it to complete the call.
             var doc = XElement.Load(App.AppDataPath + "Settings.xml"); // this file is there guar.
-            // Runs outside the try block, so a missing settings file or an unknown path throws to
-            // the caller instead of returning a result.
+            // Runs outside the try block, so a missing settings file throws to the caller; an
+            // unknown path fails.
             var xElementAlbum = CurrentUserElement(doc).Element("Albums").Elements("Album").Where(el => (string)el.Attribute("path") == albumPath).FirstOrDefault();
+            if (xElementAlbum == null)
+                return RenameAlbumResult.Failed;
 
 
             var rootURL = Application.Current.FindResource("rootURL").ToString();
@@ -423,9 +425,10 @@ namespace Garlerel.API
             // committed to file when we created it. Which means we need to find it, and 
             // use it to complete the call.
             var doc = XElement.Load(App.AppDataPath + "Settings.xml"); // this file is there guar.
-            // Runs outside the try block; an image that is not in the settings file causes a
-            // NullReferenceException here.
+            // Runs outside the try block; an image that is not in the settings file fails.
             var xElementImage = doc.Elements("User").Elements("Albums").Elements("Album").Elements("Image").Where(el => (string)el.Attribute("path") == imagePath).FirstOrDefault();
+            if (xElementImage == null)
+                return RenameImageResult.Failed;
 
 
             var rootURL = Application.Current.FindResource("rootURL").ToString();
@@ -458,9 +461,10 @@ namespace Garlerel.API
         {
             // The album id was committed to file when the album was created.
             var doc = XElement.Load(App.AppDataPath + "Settings.xml");
-            // The lookup and URL are built before the try block, so an unknown album path throws
-            // to the caller.
+            // The lookup and URL are built before the try block; an unknown album path fails.
             var xElementAlbum = CurrentUserElement(doc).Element("Albums").Elements("Album").Where(el => (string)el.Attribute("path") == albumPath).FirstOrDefault();
+            if (xElementAlbum == null)
+                return DeleteAlbumResult.Failed;
 
             var rootURL = Application.Current.FindResource("rootURL").ToString();
             var deleteAlbum = Application.Current.FindResource("deleteAlbum").ToString();
@@ -499,8 +503,10 @@ namespace Garlerel.API
         {
             // The image id was committed to file when the image was uploaded.
             var doc = XElement.Load(App.AppDataPath + "Settings.xml");
-            // Same as RenameImage: an unknown path throws before any request is sent.
+            // Same as RenameImage: an unknown path fails before any request is sent.
             var xElementImage = doc.Elements("User").Elements("Albums").Elements("Album").Elements("Image").Where(el => (string)el.Attribute("path") == imagePath).FirstOrDefault();
+            if (xElementImage == null)
+                return DeleteImageResult.Failed;
 
             var rootURL = Application.Current.FindResource("rootURL").ToString();
             var deleteImage = Application.Current.FindResource("deleteImage").ToString();

@@ -87,7 +87,9 @@ namespace Garlerel.Tests
         [Fact]
         public void AlbumsAndImagesKeepTheirIdsAndPathsInTheUsersEntry()
         {
-            // Written with backslashes, as the program writes them on Windows.
+            // Written with backslashes, as the program writes them on Windows, under the second
+            // user of the settings file.
+            SignUp("Other");
             User.User user = SignUp("PC");
             string trip = user.Folder + "\\Trip", image = trip + "\\a.jpg";
             Directory.CreateDirectory(trip);
@@ -115,6 +117,12 @@ namespace Garlerel.Tests
 
             Assert.Equal(DeleteAlbumResult.Success, Calls.DeleteAlbum(travel));
             Assert.Equal(new[] { trip + "2", user.Folder }, AlbumPaths());
+
+            // Paths the settings no longer hold.
+            Assert.Equal(RenameAlbumResult.Failed, Calls.RenameAlbum("Trip", travel));
+            Assert.Equal(DeleteAlbumResult.Failed, Calls.DeleteAlbum(travel));
+            Assert.Equal(RenameImageResult.Failed, Calls.RenameImage("c.jpg", image));
+            Assert.Equal(DeleteImageResult.Failed, Calls.DeleteImage(image));
         }
 
         [Fact]
