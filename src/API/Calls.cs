@@ -7,6 +7,7 @@ using System.Net;
 using System.Web;
 using System.Windows;
 using System.IO;
+using System.Globalization;
 
 namespace Garlerel.API
 {
@@ -108,17 +109,17 @@ namespace Garlerel.API
         {
             if (e.Error == null)
             {
-                var data = Encoding.Default.GetString(e.Result);
+                var data = Encoding.UTF8.GetString(e.Result);
                 var xDoc = XDocument.Parse(data);
 
                 if(xDoc.Root.Name == "success")
                 {
                     // Dividing by 1073741824 (1024^3) turns bytes into GB, so a max_size of
                     // 5368709120 becomes 5.
-                    App.CurrentUser.MaxStorage = double.Parse(xDoc.Root.Element("max_size").Value) / 1073741824; // convert bytes to GB.
+                    App.CurrentUser.MaxStorage = double.Parse(xDoc.Root.Element("max_size").Value, CultureInfo.InvariantCulture) / 1073741824; // convert bytes to GB.
                     // usage is treated as a fraction of the maximum: a max of 5 GB and a usage of
                     // 0.2 give 1 GB used.
-                    App.CurrentUser.StorageUsed = App.CurrentUser.MaxStorage * double.Parse(xDoc.Root.Element("usage").Value);
+                    App.CurrentUser.StorageUsed = App.CurrentUser.MaxStorage * double.Parse(xDoc.Root.Element("usage").Value, CultureInfo.InvariantCulture);
                 }
             }
         }
@@ -326,7 +327,7 @@ namespace Garlerel.API
                     client.Credentials = new NetworkCredential(App.CurrentUser.Username, App.CurrentUser.Password);
 
                     var responseArray = client.UploadFile(new Uri(fullURL), imagePath);
-                    var data = Encoding.Default.GetString(responseArray);
+                    var data = Encoding.UTF8.GetString(responseArray);
                     var xDoc = XDocument.Parse(data);
 
                     if (xDoc.Root.Name == "success")
@@ -572,8 +573,8 @@ namespace Garlerel.API
                 }
 
                 var dataArray = client.DownloadData(new Uri(fullURL));
-                // Decoded with the system ANSI code page, not the encoding stated in the reply.
-                var data = Encoding.Default.GetString(dataArray);
+                // The service replies in XML, which is UTF-8 unless it says otherwise.
+                var data = Encoding.UTF8.GetString(dataArray);
 
                 var xDoc = XDocument.Parse(data);
 
