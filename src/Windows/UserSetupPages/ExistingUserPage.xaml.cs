@@ -86,7 +86,7 @@ namespace Garlerel.Windows.UserSetupPages
             // lookup starts.
             App.CurrentUser.Password = App.CurrentUser.BoundPassword;
             // The result is stored in a field, not in e.Result. RunWorkerCompleted reads it after
-            // this method returns.
+            // this method returns, unless it threw.
             _loginUserResult = API.Calls.GetUserInfo();
         }
 
@@ -95,7 +95,7 @@ namespace Garlerel.Windows.UserSetupPages
             loginButton.IsEnabled = true;
             loginButton.Content = "Login";
 
-            switch (_loginUserResult)
+            switch (e.Error == null ? _loginUserResult : API.LoginUserResult.ConnectionFailed)
             {
                 case API.LoginUserResult.Success:
                     if (App.CurrentUser.IsValid)

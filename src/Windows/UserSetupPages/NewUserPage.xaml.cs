@@ -70,7 +70,7 @@ namespace Garlerel.Windows.UserSetupPages
             signUpButton.IsEnabled = true;
             signUpButton.Content = "Sign up";
 
-            switch (_addUserResult)
+            switch (e.Error == null ? _addUserResult : API.AddUserResult.ConnectionFailed)
             {
                 case API.AddUserResult.Success:
                     App.CurrentUser.Password = App.CurrentUser.BoundPassword;
