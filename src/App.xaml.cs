@@ -207,9 +207,8 @@ namespace Garlerel
 
         private static void QueueChange(string path, ActionToPerform action, string relativeOldPath = null)
         {
-            // A deleted path can't be asked what it was: one without an extension is a folder, as
-            // the drop windows take it.
-            bool isAlbum = action == ActionToPerform.Delete ? !Path.HasExtension(path) : Directory.Exists(path);
+            // A deleted path can't be asked what it was: Send asks the settings file.
+            bool isAlbum = Directory.Exists(path);
             lock (QueueLock)
                 new UploadQueueItem(path, RelativePath(path), action, isAlbum, relativeOldPath).Save();
             QueueChanged.Set();
@@ -289,7 +288,7 @@ namespace Garlerel
                         return Calls.RenameAlbum(item.Name, oldPath);
                     return Calls.RenameImage(item.Name, oldPath);
                 default:
-                    if (item.IsAlbum)
+                    if (AlbumId(item.FullPath) != null)
                         return Calls.DeleteAlbum(item.FullPath);
                     return Calls.DeleteImage(item.FullPath);
             }

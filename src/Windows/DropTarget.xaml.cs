@@ -111,15 +111,14 @@ namespace Garlerel.Windows
                     // becomes G\a.jpg.
                     string destination = Path.Combine(App.CurrentUser.Folder, Path.GetFileName(file));
 
-                    if (Path.HasExtension(file))
+                    if (File.Exists(file))
                     {
                         // It's a file.
 
                         try
                         {
-                            // A path with an extension counts as a file. Any action other than
-                            // Copy moves it. Both calls throw if the destination exists, and the
-                            // catch then skips the item.
+                            // Any action other than Copy moves the file. Both calls throw if the
+                            // destination exists, and the catch then skips the item.
                             if (App.CurrentUser.DropTargetAction == "Copy")
                                 File.Copy(file, destination);
                             else

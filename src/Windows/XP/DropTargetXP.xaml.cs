@@ -80,7 +80,7 @@ namespace Garlerel.Windows.XP
                     // becomes G\a.jpg.
                     string destination = Path.Combine(App.CurrentUser.Folder, Path.GetFileName(file));
 
-                    if (Path.HasExtension(file))
+                    if (File.Exists(file))
                     {
                         // It's a file.
 
