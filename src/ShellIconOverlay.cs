@@ -23,7 +23,7 @@ namespace Garlerel
         Int32 IsMemberOf([MarshalAs(UnmanagedType.LPWStr)] string path, uint attributes);
 
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        Int32 GetOverlayInfo([MarshalAs(UnmanagedType.LPWStr)] string iconFileBuffer, int iconFileBufferSize, out int iconIndex, out uint flags);
+        Int32 GetOverlayInfo(IntPtr iconFileBuffer, int iconFileBufferSize, out int iconIndex, out uint flags);
 
         [MethodImpl(MethodImplOptions.PreserveSig)]
         Int32 GetPriority(out int priority);
