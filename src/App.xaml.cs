@@ -217,8 +217,8 @@ namespace Garlerel
         /// <summary>
         /// Sends the queue one item at a time, in order, whenever it changes. A sent item leaves
         /// the queue; one whose call could not connect stays for the next pass; one whose path the
-        /// settings don't hold fails, and is dropped; an Add whose path they hold
-        /// was sent before, and is dropped with no call.
+        /// settings don't hold fails, and is dropped; an Add whose path they hold was sent before,
+        /// and is dropped with no call.
         /// </summary>
         private static void SendQueue()
         {

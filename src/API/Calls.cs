@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Xml.Linq;
 using System.Net;
-using System.Web;
 using System.Windows;
 using System.IO;
 using System.Globalization;
