@@ -82,8 +82,8 @@ namespace Garlerel.API
         public static void GetStorageStats()
         {
             var rootURL = Application.Current.FindResource("rootURL").ToString();
-            var getUserCall = Application.Current.FindResource("getDataStats").ToString();
-            var fullURL = rootURL + string.Format(getUserCall);
+            var getDataStats = Application.Current.FindResource("getDataStats").ToString();
+            var fullURL = rootURL + string.Format(getDataStats);
 
             try
             {
@@ -256,11 +256,9 @@ namespace Garlerel.API
 
             try
             {
-                // The reply is read but not checked, and every failure is swallowed, so callers
-                // get no signal of the outcome.
-                var response = ExecuteCall(fullURL, true);
-                var rootEl = response.Root;
-                var callResult = rootEl.Name.LocalName;
+                // The reply is not checked, and every failure is swallowed, so callers get no
+                // signal of the outcome.
+                ExecuteCall(fullURL, true);
             }
             catch (Exception e) { }
         }
@@ -286,7 +284,7 @@ namespace Garlerel.API
                     // Save the result id to the settings file.
                     var doc = XElement.Load(App.AppDataPath + "Settings.xml");
                     var albumNode = new XElement("Album");
-                    albumNode.SetAttributeValue("id", response.Root.Value);
+                    albumNode.SetAttributeValue("id", resultID);
                     albumNode.SetAttributeValue("path", albumPath);
 
                     var xElementUser = CurrentUserElement(doc);
