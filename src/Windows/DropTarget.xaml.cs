@@ -42,7 +42,7 @@ namespace Garlerel.Windows
         {
             // The handler is attached before the first check, so a composition change after load
             // still restyles the window.
-            AeroGlassCompositionChanged += Window1_AeroGlassCompositionChanged;
+            AeroGlassCompositionChanged += GlassWindow_AeroGlassCompositionChanged;
 
             // If Aero is available, use AeroGlass.
             if (AeroGlassCompositionEnabled)
@@ -57,7 +57,7 @@ namespace Garlerel.Windows
             }
         }
 
-        private void Window1_AeroGlassCompositionChanged(object sender, AeroGlassCompositionChangedEvenArgs e)
+        private void GlassWindow_AeroGlassCompositionChanged(object sender, AeroGlassCompositionChangedEvenArgs e)
         {
             if (e.GlassAvailable)
             {

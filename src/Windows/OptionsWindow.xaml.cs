@@ -21,7 +21,7 @@ namespace Garlerel.Windows {
             systemStart.IsChecked = !regStartupKey.GetValue("garlerel", string.Empty).Equals(string.Empty);
         }
 
-        private void Window1_AeroGlassCompositionChanged(object sender, AeroGlassCompositionChangedEvenArgs e) {
+        private void GlassWindow_AeroGlassCompositionChanged(object sender, AeroGlassCompositionChangedEvenArgs e) {
             if (e.GlassAvailable) {
                 this.InvalidateVisual();
             } else {
@@ -82,7 +82,7 @@ namespace Garlerel.Windows {
         private static readonly Microsoft.Win32.RegistryKey regStartupKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
 
         private void Window_Loaded(object sender, RoutedEventArgs e) {
-            this.AeroGlassCompositionChanged += new AeroGlassCompositionChangedEvent(Window1_AeroGlassCompositionChanged);
+            this.AeroGlassCompositionChanged += new AeroGlassCompositionChangedEvent(GlassWindow_AeroGlassCompositionChanged);
             if (this.AeroGlassCompositionEnabled) {
                 this.SetAeroGlassTransparency();
             } else {
